@@ -3,7 +3,6 @@ using netDxf.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Garretor.Math.Garretor.Math.Function;
 using MathNet.Numerics.LinearAlgebra.Solvers;
 using MathNet.Numerics.LinearAlgebra;
 using System.Timers;
@@ -114,6 +113,13 @@ namespace Garretor.DXFParser
                 this.radius = radius;
                 this.center = center;
                 this.color = color;
+            }
+            /// <summary>
+            /// One line: the type, then the points in order.
+            /// </summary>
+            public override string ToString()
+            {
+                return type + ": " + string.Join(" ", points) + Environment.NewLine;
             }
             /// <summary>
             /// Swaps startPoint and endPoint and reverses points, so both stay in step after the
