@@ -412,6 +412,7 @@ namespace Garretor.DXFParser
                                     continue;
                                 DXFEntity dXFEntity = dxfEntities[j];
                                 ClosePoints(ref entity_1, ref dXFEntity, isClose);
+                                entitiesAreas[range][index] = entity_1;
                                 entitiesAreas[range].Add(dXFEntity);
                                 matched = true;
                             }
@@ -421,6 +422,7 @@ namespace Garretor.DXFParser
                                     continue;
                                 DXFEntity dXFEntity = dxfEntities[j];
                                 ClosePoints(ref entity_1, ref dXFEntity, isClose);
+                                entitiesAreas[range][index] = entity_1;
                                 // An end-to-end match is flipped so the piece continues the chain
                                 // in the same direction.
                                 dXFEntity.Reverse();
@@ -435,6 +437,7 @@ namespace Garretor.DXFParser
                                     continue;
                                 DXFEntity dXFEntity = dxfEntities[j];
                                 ClosePoints(ref entity_1, ref dXFEntity, isClose);
+                                entitiesAreas[range][index] = entity_1;
                                 entitiesAreas[range].Insert(0, dXFEntity);
                                 matched = true;
                             }
@@ -444,6 +447,7 @@ namespace Garretor.DXFParser
                                     continue;
                                 DXFEntity dXFEntity = dxfEntities[j];
                                 ClosePoints(ref entity_1, ref dXFEntity, isClose);
+                                entitiesAreas[range][index] = entity_1;
                                 dXFEntity.Reverse();
                                 entitiesAreas[range].Insert(0, dXFEntity);
                                 matched = true;
@@ -460,9 +464,8 @@ namespace Garretor.DXFParser
                     if (matched)
                         break;
                 }
-                // When nothing attaches, the next leftover entity starts a new chain. When i is 1
-                // no chain is started, so one pass is skipped.
-                if (!matched && i!=1)
+                // When nothing attaches, the next leftover entity starts a new chain.
+                if (!matched)
                 {
                     a++;
                     dxfEntitiesTemp = new List<DXFEntity>();
@@ -472,7 +475,7 @@ namespace Garretor.DXFParser
                 }
             }
             // Writes the moved join points back into each entity's point list and builds it again,
-            // which may reverse it once more by orientation.
+            // in the direction the chain gave it.
             List<List<DXFEntity>> areasAdjust = new List<List<DXFEntity>>();
             foreach(var list in entitiesAreas)
             {
@@ -536,26 +539,24 @@ namespace Garretor.DXFParser
                     {
                         if (isClose == 1)
                         {
-                            // The second line works from the e1 value already updated, so e2 ends
-                            // up at the average of the new midpoint and its old end, not at the
-                            // shared midpoint.
+                            // Both ends move to the midpoint of the two near ends.
                             e1.endPoint = (e1.endPoint + e2.startPoint) / 2;
-                            e2.startPoint = (e1.endPoint + e2.startPoint) / 2;
+                            e2.startPoint = e1.endPoint;
                         }
                         else if (isClose == 2)
                         {
                             e1.endPoint = (e1.endPoint + e2.endPoint) / 2;
-                            e2.endPoint = (e1.endPoint + e2.endPoint) / 2;
+                            e2.endPoint = e1.endPoint;
                         }
                         else if (isClose == -1)
                         {
                             e1.startPoint = (e1.startPoint + e2.endPoint) / 2;
-                            e2.endPoint = (e1.startPoint + e2.endPoint) / 2;
+                            e2.endPoint = e1.startPoint;
                         }
                         else if (isClose == -2)
                         {
                             e2.startPoint = (e1.startPoint + e2.startPoint) / 2;
-                            e1.startPoint = (e1.startPoint + e2.startPoint) / 2;
+                            e1.startPoint = e2.startPoint;
                         }
                     }
                     //求取最小二乘解
@@ -593,33 +594,33 @@ namespace Garretor.DXFParser
             //非线性图元的处理
             else
             {
-                // These updates run in sequence too, so the second assignment sees the first value
-                // already changed.
+                // Both ends move to the midpoint of the two near ends.
                 if (isClose == 1)
                 {
                     e1.endPoint = (e1.endPoint + e2.startPoint) / 2;
-                    e2.startPoint = (e1.endPoint + e2.startPoint) / 2;
+                    e2.startPoint = e1.endPoint;
                 }
                 else if (isClose == 2)
                 {
                     e1.endPoint = (e1.endPoint + e2.endPoint) / 2;
-                    e2.endPoint = (e1.endPoint + e2.endPoint) / 2;
+                    e2.endPoint = e1.endPoint;
                 }
                 else if (isClose == -1)
                 {
                     e1.startPoint = (e1.startPoint + e2.endPoint) / 2;
-                    e2.endPoint = (e1.startPoint + e2.endPoint) / 2;
+                    e2.endPoint = e1.startPoint;
                 }
                 else if (isClose == -2)
                 {
                     e1.startPoint = (e1.startPoint + e2.startPoint) / 2;
-                    e2.startPoint = (e1.startPoint + e2.startPoint) / 2;
+                    e2.startPoint = e1.startPoint;
                 }
             }
         }
         //图元阶段点调整
         private static void PointsAdjust(ref DXFEntity e)
         {
+            var start = e.startPoint;
             {
                 // Line points are [start, end], and arc points are [start, mid, end] with the
                 // middle sample left alone.
@@ -654,6 +655,10 @@ namespace Garretor.DXFParser
                     e = new DXFEntity(e.type, e.color, e.normal, p);
                 }
             }
+            // The constructor flips a piece by its orientation. Turn it back to the chain's
+            // direction.
+            if (!e.startPoint.Equals(start))
+                e.Reverse();
         }
     }
 }
