@@ -77,9 +77,8 @@ namespace Garretor.DXFParser
             internal Vector3 endPoint;
 
             /// <summary>
-            /// Center and radius here come from the chord between the first and last point, so a
-            /// three-point circle gets the midpoint of its first and last sample, not its true
-            /// center. For example, start (0,0) and end (4,0) give center (2,0) and radius 2.
+            /// Center and radius here come from the chord between the first and last point. For
+            /// example, start (0,0) and end (4,0) give center (2,0) and radius 2.
             /// </summary>
             public DXFEntity(Type type, AciColor color, Vector3 n, List<Vector3> p)
             {
@@ -226,7 +225,7 @@ namespace Garretor.DXFParser
                 points.Add(p[0]);
                 points.Add(p[1]);
                 points.Add(p[2]);
-                DXFEntity dxfEntity = new DXFEntity(Type.circle, circle.Color, circle.Normal, points);
+                DXFEntity dxfEntity = new DXFEntity(Type.circle, circle.Color, circle.Normal, points, circle.Center, circle.Radius);
                 entities.Add(dxfEntity);
             }
         }
@@ -247,7 +246,7 @@ namespace Garretor.DXFParser
                 points.Add(p[0]);
                 points.Add(p[1]);
                 points.Add(p[2]);
-                DXFEntity dxfEntity = new DXFEntity(Type.arc, arc.Color, arc.Normal, points);
+                DXFEntity dxfEntity = new DXFEntity(Type.arc, arc.Color, arc.Normal, points, arc.Center, arc.Radius);
                 entities.Add(dxfEntity);
             }
         }
@@ -288,12 +287,12 @@ namespace Garretor.DXFParser
                 foreach(var polyline2D in polylines)
                 {
                     // Each pair of neighbouring vertices becomes its own entity, so a polyline
-                    // with n vertices gives n-1 pieces. The closing segment of a closed polyline
-                    // is not made here.
-                    for(int i=0;i< polyline2D.Vertexes.Count() - 1; i++)
+                    // with n vertices gives n-1 pieces. A closed polyline also gets its closing
+                    // segment, from the last vertex back to the first.
+                    for(int i=0;i< polyline2D.Vertexes.Count() - (polyline2D.IsClosed ? 0 : 1); i++)
                     {
                         var p1 = polyline2D.Vertexes[i];
-                        var p2 = polyline2D.Vertexes[i + 1];
+                        var p2 = polyline2D.Vertexes[(i + 1) % polyline2D.Vertexes.Count()];
                         Type type;
                         // A bulge of zero marks a straight segment. Any other value gives an arc
                         // sampled by GetLwPolyLine.
@@ -636,7 +635,7 @@ namespace Garretor.DXFParser
                     var p = e.points;
                     p[0] = e.startPoint;
                     p[2] = e.endPoint;
-                    e = new DXFEntity(e.type, e.color, e.normal, p);
+                    e = new DXFEntity(e.type, e.color, e.normal, p, e.center, e.radius);
                 }
                 // For splines and 3D polylines only the two outer samples move, and the points
                 // between them stay where they were.

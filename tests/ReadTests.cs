@@ -27,6 +27,8 @@ namespace DXFParser.Tests
             var piece = Assert.Single(Assert.Single(Read(G(0, "CIRCLE", 10, 5, 20, 5, 30, 0, 40, 2))).Entities);
 
             Assert.Equal(DXFWork.Type.circle, piece.type);
+            Assert.Equal(new Vector3(5, 5, 0), piece.center);
+            Assert.Equal(2, piece.radius);
             Assert.Equal(3, piece.points.Count);
             Assert.All(piece.points, p => Assert.Equal(2, (p - new Vector3(5, 5, 0)).Modulus(), 9));
         }
@@ -37,6 +39,8 @@ namespace DXFParser.Tests
             var piece = Assert.Single(Assert.Single(Read(Arc(0, 0, 2, 0, 90))).Entities);
 
             Assert.Equal(DXFWork.Type.arc, piece.type);
+            Assert.Equal(new Vector3(0, 0, 0), piece.center);
+            Assert.Equal(2, piece.radius);
             Near(new Vector3(Math.Sqrt(2), Math.Sqrt(2), 0), piece.points[1]);
             var ends = new[] { piece.points[0], piece.points[2] }.OrderBy(p => p.X).ToArray();
             Near(new Vector3(0, 2, 0), ends[0]);
@@ -78,6 +82,21 @@ namespace DXFParser.Tests
 
             Assert.Equal(new[] { DXFWork.Type.line, DXFWork.Type.arc }, pieces.Select(p => p.type).OrderBy(t => t));
             Near(new Vector3(3, 1, 0), pieces.Single(p => p.type == DXFWork.Type.arc).points[1]);
+        }
+
+        [Fact]
+        public void ClosedLwPolylineGetsItsClosingSegment()
+        {
+            var rectangle = G(0, "LWPOLYLINE", 90, 4, 70, 1, 10, 0, 20, 0, 10, 2, 20, 0, 10, 2, 20, 1, 10, 0, 20, 1);
+
+            var area = Assert.Single(Read(rectangle));
+            Assert.True(area.IsClose);
+            Assert.Equal(4, area.Entities.Count);
+            Assert.All(area.Entities, e => Assert.Equal(DXFWork.Type.line, e.type));
+
+            var pieces = Assert.Single(Read(rectangle + G(42, 0.5))).Entities;
+            Assert.Equal(4, pieces.Count);
+            Assert.Equal(DXFWork.Type.arc, Assert.Single(pieces, e => e.type != DXFWork.Type.line).type);
         }
 
         [Fact]
