@@ -506,7 +506,7 @@ namespace Garretor.DXFParser
                 matrix_A[i, i - 1] = Math.Pow(d[i + 3], 2) / (d[i + 1] + d[i + 2] + d[i + 3]);         //（i，i-1）处的元素
                 matrix_A[i, i] = d[i + 3] * (d[i + 1] + d[i + 2]) / (d[i + 1] + d[i + 2] + d[i + 3]) + d[i + 2] * (d[i + 3] + d[i + 4]) / (d[i + 2] + d[i + 3] + d[i + 4]);                                              //（i，i）处的元素
                 matrix_A[i, i + 1] = Math.Pow(d[i + 2], 2) / (d[i + 2] + d[i + 3] + d[i + 4]);
-                for (int j = 0; j < 2; j++)
+                for (int j = 0; j < 3; j++)
                     matrix_B[i, j] = (d[i + 2] + d[i + 3]) * fitpoints[i][j];
             }
 
@@ -577,7 +577,6 @@ namespace Garretor.DXFParser
             // This overload evaluates a single point at parameter u. The single argument only
             // selects it over the sampling overload.
             int n = (int)controlPoints.Length / 3;
-            double TotalLength = BSplineGuassLengendre(knots[degree], knots[degree + n - 1], controlPoints, knots, degree);
             double[] basisFunction_max = new double[3];
 
             int span = SpanIndex(knots, u);
@@ -655,12 +654,16 @@ namespace Garretor.DXFParser
 
 
             double curveLength = 0;
-
-            for (int i = 0; i < 5; ++i)
+            // The rule is applied on each piece of [left,right] cut at the knots inside it, and the
+            // pieces are added.
+            double[] cuts = knots.Where(k => k > left && k < right).Distinct().Prepend(left).Append(right).ToArray();
+            for (int j = 1; j < cuts.Length; ++j)
             {
-                // This maps each node from [-1,1] onto [left,right]. The rule is applied once over
-                // the whole interval, not once per knot span, so the length is an approximation.
-                curveLength += 0.5 * (right - left) * coefficient_array[i] * BSpline_IntegralFunc(controlPoints, degree, knots, 0.5 * (right - left) * variable_array[i] + (right + left) / 2);
+                for (int i = 0; i < 5; ++i)
+                {
+                    // This maps each node from [-1,1] onto the piece [cuts[j-1],cuts[j]].
+                    curveLength += 0.5 * (cuts[j] - cuts[j - 1]) * coefficient_array[i] * BSpline_IntegralFunc(controlPoints, degree, knots, 0.5 * (cuts[j] - cuts[j - 1]) * variable_array[i] + (cuts[j] + cuts[j - 1]) / 2);
+                }
             }
 
 

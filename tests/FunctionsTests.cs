@@ -38,6 +38,16 @@ namespace DXFParser.Tests
         }
 
         [Fact]
+        public void LengthOfASplineOverSeveralKnotSpans()
+        {
+            // Collinear control points one apart: the curve runs straight from the first to the last.
+            double[,] controlPoints = { { 0, 0, 0 }, { 1, 0, 0 }, { 2, 0, 0 }, { 3, 0, 0 }, { 4, 0, 0 }, { 5, 0, 0 } };
+            double[] knots = { 0, 0, 0, 0, 0.2, 0.7, 1, 1, 1, 1 };
+
+            Assert.Equal(5, Functions.BSplineGuassLengendre(0, 1, controlPoints, knots, 3), 9);
+        }
+
+        [Fact]
         public void ArcThroughZeroDegreesHasItsMiddleAtZero()
         {
             string path = File(Arc(0, 0, 1, 350, 10));

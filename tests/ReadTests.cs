@@ -61,6 +61,20 @@ namespace DXFParser.Tests
         }
 
         [Fact]
+        public void SplineByFitPointsRunsThroughThem()
+        {
+            var fit = new[] { new Vector3(0, 0, 1), new Vector3(1, 0.5, 1), new Vector3(2, 0.5, 1), new Vector3(3, 0, 1), new Vector3(4, 0.3, 1) };
+            var spline = G(0, "SPLINE", 71, 3, 12, 1, 22, 0.5, 32, 0, 13, 1, 23, 0.3, 33, 0)
+                + string.Concat(fit.Select(p => G(11, p.X, 21, p.Y, 31, p.Z)));
+
+            var points = Assert.Single(Assert.Single(Read(spline)).Entities).points;
+
+            Near(fit[0], points[0], 1e-6);
+            Near(fit[^1], points[^1], 1e-6);
+            Assert.All(fit, f => Assert.True(points.Min(p => (p - f).Modulus()) < 0.002, $"no sample near {f}"));
+        }
+
+        [Fact]
         public void Polyline3DIsOnePieceWithItsVertices()
         {
             var polyline = G(0, "POLYLINE", 66, 1, 70, 8, 0, "VERTEX", 10, 0, 20, 0, 30, 0, 0, "VERTEX", 10, 1, 20, 2, 30, 3,
