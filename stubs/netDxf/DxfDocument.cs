@@ -19,8 +19,6 @@ namespace netDxf
         }
 
         public short Index { get; }
-
-        public override string ToString() => Index.ToString(CultureInfo.InvariantCulture);
     }
 
     /// <summary>The entities of a drawing, by type.</summary>
