@@ -525,9 +525,9 @@ namespace Garretor.DXFParser
                 var d2 = Functions.VectorBuilder.DenseOfArray(new[] { e2.startPoint.X - e2.endPoint.X, e2.startPoint.Y - e2.endPoint.Y, e2.startPoint.Z - e2.endPoint.Z });
                 d2 = d2.Normalize(2);
                 //二直线平行检测
-                if ((object)Functions.Cross(d1, d2, 3) == (object)Functions.VectorBuilder.DenseOfArray(new double[3]))
+                if (Functions.Cross(d1, d2, 3).Equals(Functions.VectorBuilder.DenseOfArray(new double[3])))
                 {
-                    e2 = e1;
+                    // Parallel lines have no meeting point, so their ends stay where they are.
                 }
                 //二直线不平行
                 else

@@ -210,12 +210,12 @@ namespace Garretor.DXFParser
                 Vector<double> start = VectorBuilder.DenseOfArray(new double[] { point[counter, 0], point[counter, 1] });
                 Vector<double> end = VectorBuilder.DenseOfArray(new double[] { point[counter + 1, 0], point[counter + 1, 1] });
 
-                // Each segment adds its own samples. Where a segment's points begin and end
-                // decides whether shared vertices appear once, twice or not at all.
+                // Each segment adds its own samples, from its start to its end. A shared vertex is
+                // added once, so later segments skip their first point.
                 double[,] p = GetLwPolyLine(start, end, bulge[counter], deta);
 
                 int c = p.Length / 2;
-                for (int i = 0; i < c; i++)
+                for (int i = counter == 0 ? 0 : 1; i < c; i++)
                 {
                     // The polyline is planar, so every point takes its elevation as Z.
                     points.Add(new Vector3(p[i, 0], p[i, 1], polyline2D.Elevation));
@@ -306,18 +306,17 @@ namespace Garretor.DXFParser
             if (bulge < 0) direction *= -1;
             // The included angle is 4·atan|bulge|. A bulge of 1 gives π, a half circle.
             double AR = 4 * Math.Atan(Math.Abs(bulge));
-            // The number of steps is the arc length (angle × radius) divided by the spacing.
-            // Example: angle π, radius 1 and deta 0.01 give 314 steps.
-            int n = (int)Math.Floor((AR * theta) / deta);
+            // The number of steps is the arc length (angle × radius) divided by the spacing, and
+            // at least one. Example: angle π, radius 1 and deta 0.01 give 314 steps.
+            int n = Math.Max(1, (int)Math.Floor((AR * theta) / deta));
 
-            // Only the interior samples i = 1..n-1 are stored. The arc's own end points are not
-            // emitted here.
-            points = new double[n - 1, 2];
-            for (int i = 1; i < n; i++)
+            // The samples i = 0..n are stored, from the arc's start to its end.
+            points = new double[n + 1, 2];
+            for (int i = 0; i <= n; i++)
             {
                 beta = AR / n * i;
-                points[i - 1, 0] = center[0] + dir[0] * theta * Math.Cos(beta) + direction[0] * theta * Math.Sin(beta);
-                points[i - 1, 1] = center[1] + dir[1] * theta * Math.Cos(beta) + direction[1] * theta * Math.Sin(beta);
+                points[i, 0] = center[0] + dir[0] * theta * Math.Cos(beta) + direction[0] * theta * Math.Sin(beta);
+                points[i, 1] = center[1] + dir[1] * theta * Math.Cos(beta) + direction[1] * theta * Math.Sin(beta);
             }
             return points;
 
@@ -967,7 +966,7 @@ namespace Garretor.DXFParser
             // The arc length is computed over the full parameter range, and each sample below is
             // placed by length through the Newton inverse. The last sample is not overwritten
             // here.
-            double totalLength = NURBSplineGuassLengendre(knots[degree], knots[degree + n - 1], controlPoints, weigth, knots, 3);
+            double totalLength = NURBSplineGuassLengendre(knots[degree], knots[degree + n - 1], controlPoints, weigth, knots, degree);
             int nBasisum = (int)Math.Floor(totalLength / deta);
             double[,] points = new double[nBasisum + 1, 3];//deta,控制现实点的长度可能无法整除，加一要求曲线上倒数第二的长度与整除相等
             double variable;

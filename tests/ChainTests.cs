@@ -22,6 +22,23 @@ namespace DXFParser.Tests
         {
             AssertJoinedAt(new Vector3(1.0005, 0, 0), Line(0, 0, 1, 0) + Line(1.0005, 0, 1, 1));
             AssertJoinedAt(new Vector3(2.0002, 0, 0), Line(0, 0, 2.0004, 0) + Arc(1, 0, 1, 0, 180));
+            // Skew lines, which do not lie in one plane.
+            AssertJoinedAt(new Vector3(1.0002, 0, 0.0001), Line(0, 0, 1, 0) + G(0, "LINE", 10, 1.0004, 20, 0, 30, 0.0002, 11, 1, 21, 1, 31, 1));
+        }
+
+        [Fact]
+        public void ParallelLinesKeepBothPiecesAndTheirEnds()
+        {
+            AssertKept(Line(0, 0, 1, 0), Line(1.0005, 0.0001, 2, 0.0001));
+            AssertKept(Line(0, 0, 1, 0), Line(1, 0, 2, 0));
+        }
+
+        private static void AssertKept(string first, string second)
+        {
+            var pieces = Assert.Single(Read(first + second)).Entities;
+            var ends = pieces.SelectMany(e => new[] { e.points[0], e.points.Last() }).OrderBy(p => p.X).ToArray();
+            var expected = Read(first).Concat(Read(second)).SelectMany(a => a.Entities).SelectMany(e => e.points).OrderBy(p => p.X);
+            Assert.Equal(expected, ends);
         }
 
         private static void AssertJoinedAt(Vector3 join, string entities)

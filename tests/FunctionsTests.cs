@@ -48,6 +48,16 @@ namespace DXFParser.Tests
         }
 
         [Fact]
+        public void BulgedSegmentShorterThanTheSpacingIsStillSampled()
+        {
+            // A half circle of radius 0.002 is 0.0063 long, less than the spacing 0.01.
+            double[,] points = Functions.GetLwPolyLine(Functions.VectorBuilder.DenseOfArray(new double[] { 0, 0 }), Functions.VectorBuilder.DenseOfArray(new double[] { 0.004, 0 }), 1, 0.01);
+
+            for (int i = 0; i < points.GetLength(0); i++)
+                Assert.Equal(0.002, Math.Sqrt(Math.Pow(points[i, 0] - 0.002, 2) + Math.Pow(points[i, 1], 2)), 9);
+        }
+
+        [Fact]
         public void ArcThroughZeroDegreesHasItsMiddleAtZero()
         {
             string path = File(Arc(0, 0, 1, 350, 10));
