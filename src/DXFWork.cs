@@ -3,9 +3,7 @@ using netDxf.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MathNet.Numerics.LinearAlgebra.Solvers;
 using MathNet.Numerics.LinearAlgebra;
-using System.Timers;
 
 namespace Garretor.DXFParser
 {
@@ -29,7 +27,6 @@ namespace Garretor.DXFParser
             /// </summary>
             public DXFEntityArea(List<DXFEntity> entities, double eps)
             {
-                Entities = new List<DXFEntity>();
                 Entities = entities;
                 var start = Entities[0];
                 var end = Entities.Last();
@@ -300,8 +297,7 @@ namespace Garretor.DXFParser
                             type = Type.line;
                         else
                             type = Type.arc;
-                        var p = new List<Vector3>();
-                        p = Functions.GetLwPolyLine(p1, p2, deta);
+                        var p = Functions.GetLwPolyLine(p1, p2, deta);
                         DXFEntity dxfEntity = new DXFEntity(type,polyline2D.Color,polyline2D.Normal,p);
                         entities.Add(dxfEntity);
                     }
@@ -475,7 +471,6 @@ namespace Garretor.DXFParser
             }
             // Writes the moved join points back into each entity's point list and builds it again,
             // in the direction the chain gave it.
-            List<List<DXFEntity>> areasAdjust = new List<List<DXFEntity>>();
             foreach(var list in entitiesAreas)
             {
                 for(int i=0;i<list.Count;i++)

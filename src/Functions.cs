@@ -14,8 +14,8 @@ namespace Garretor.DXFParser
         /// <summary>
         /// These shared builders create every dense vector and matrix in this class.
         /// </summary>
-        internal static readonly VectorBuilder<double> VectorBuilder = global::MathNet.Numerics.LinearAlgebra.Vector<double>.Build;
-        internal static readonly MatrixBuilder<double> MatrixBuilder = global::MathNet.Numerics.LinearAlgebra.Matrix<double>.Build;
+        internal static readonly VectorBuilder<double> VectorBuilder = Vector<double>.Build;
+        internal static readonly MatrixBuilder<double> MatrixBuilder = Matrix<double>.Build;
 
 
         #region 曲线信息获取
@@ -45,7 +45,7 @@ namespace Garretor.DXFParser
             yAxis = Cross(xAxis, VectorBuilder.DenseOfArray(circle.Normal.ToArray()));
             double r = circle.Radius;
             // These are the angles 0, 4π/3 and 2π/3, giving three points 120° apart.
-            double[] arcs = new double[3] { 0, 4.18879020478639051161972544640, 2.09439510239319525580986272320 };
+            double[] arcs = new double[3] { 0, 4 * Math.PI / 3, 2 * Math.PI / 3 };
 
             points = new Vector3[3];
             Vector<double> pt_array = VectorBuilder.DenseOfArray(circle.Center.ToArray()) + yAxis * r * Math.Cos(arcs[0]) + xAxis * r * Math.Sin(arcs[0]);
@@ -132,7 +132,7 @@ namespace Garretor.DXFParser
                 }
 
                 double[] knots = spline.Knots.ToArray();
-                var points = NURBSpline(tempPoints, (int)spline.Degree, knots, deta_u, tempWeight);
+                var points = NURBSpline(tempPoints, spline.Degree, knots, deta_u, tempWeight);
 
                 pointsOfCurve = new Vector3[points.Length / 3];
                 for (int j = 0; j < points.Length / 3; j++) { pointsOfCurve[j] = new Vector3(points[j, 0], points[j, 1], points[j, 2]); }
@@ -169,10 +169,10 @@ namespace Garretor.DXFParser
                     startTangent = (Vector3)spline.StartTangent;
                     endTangent = (Vector3)spline.EndTangent; 
                 }
-                double[,] pts = Functions.BSpline_CalcuControlpoints(knot,spline.FitPoints.ToList(),  3, startTangent,endTangent);
+                double[,] pts = BSpline_CalcuControlpoints(knot,spline.FitPoints.ToList(),  3, startTangent,endTangent);
                 // Fit-point splines are sampled at a fixed arc-length step of 0.001, whatever
                 // deta_u is.
-                double[,] points = Functions.BSpline(pts, 3, knot, 0.001);
+                double[,] points = BSpline(pts, 3, knot, 0.001);
                 pointsOfCurve = new Vector3[points.Length / 3];
                 for (int j = 0; j < points.Length / 3; j++) { pointsOfCurve[j] = new Vector3(points[j, 0], points[j, 1], points[j, 2]); }
 
@@ -354,8 +354,6 @@ namespace Garretor.DXFParser
             Vector3 direction = new Vector3(Cross(angleRange_z, VectorBuilder.DenseOfArray(new double[3] { dir[0], dir[1], 0 })).ToArray());
             if (Start.Bulge < 0) direction *= -1;
             double AR = 4 * Math.Atan(Math.Abs(Start.Bulge));
-            int n = (int)Math.Floor((AR * theta) / deta);
-
             Vector3 pt = new Vector3();
             // The three angles are the arc's start, half sweep and full sweep, so the middle point
             // lies halfway along the arc.
@@ -530,7 +528,7 @@ namespace Garretor.DXFParser
 
         internal static double[,] BSpline(double[,] controlPoints, int degree, double[] knots, double deta, bool isPeriodic = false)
         {
-            int n = (int)controlPoints.Length / 3;
+            int n = controlPoints.Length / 3;
 
             // The curve is walked between knots[degree] and knots[degree + n − 1], the parameter
             // range of a clamped curve with n control points.
@@ -575,7 +573,6 @@ namespace Garretor.DXFParser
         {
             // This overload evaluates a single point at parameter u. The single argument only
             // selects it over the sampling overload.
-            int n = (int)controlPoints.Length / 3;
             double[] basisFunction_max = new double[3];
 
             int span = SpanIndex(knots, u);
@@ -594,7 +591,7 @@ namespace Garretor.DXFParser
         {
             double integral_fun;
 
-            int n = (int)controlPoints.Length / 3;
+            int n = controlPoints.Length / 3;
             // With a single control point there is no derivative curve, so the speed is zero.
             if (n <= 1)
             {
@@ -602,20 +599,14 @@ namespace Garretor.DXFParser
             }
             //求控制点
             double[,] points = new double[n - 1, 3];
-            double[] Qx = new double[n - 1];
-            double[] Qy = new double[n - 1];
-            double[] Qz = new double[n - 1];
             for (int i = 0; i < n - 1; i++)
             {
                 // These are the control points of the derivative curve: Q_i = p · (P_{i+1} − P_i)
                 // / (u_{i+p+1} − u_{i+1}). It has one point fewer and one degree lower than the
                 // curve.
-                Qx[i] = (double)degree * (controlPoints[i + 1, 0] - controlPoints[i, 0]) / (knots[i + degree + 1] - knots[i + 1]);
-                Qy[i] = (double)degree * (controlPoints[i + 1, 1] - controlPoints[i, 1]) / (knots[i + degree + 1] - knots[i + 1]);
-                Qz[i] = (double)degree * (controlPoints[i + 1, 2] - controlPoints[i, 2]) / (knots[i + degree + 1] - knots[i + 1]);
-                points[i, 0] = (double)degree * (controlPoints[i + 1, 0] - controlPoints[i, 0]) / (knots[i + degree + 1] - knots[i + 1]);
-                points[i, 1] = (double)degree * (controlPoints[i + 1, 1] - controlPoints[i, 1]) / (knots[i + degree + 1] - knots[i + 1]);
-                points[i, 2] = (double)degree * (controlPoints[i + 1, 2] - controlPoints[i, 2]) / (knots[i + degree + 1] - knots[i + 1]);
+                points[i, 0] = degree * (controlPoints[i + 1, 0] - controlPoints[i, 0]) / (knots[i + degree + 1] - knots[i + 1]);
+                points[i, 1] = degree * (controlPoints[i + 1, 1] - controlPoints[i, 1]) / (knots[i + degree + 1] - knots[i + 1]);
+                points[i, 2] = degree * (controlPoints[i + 1, 2] - controlPoints[i, 2]) / (knots[i + degree + 1] - knots[i + 1]);
             }
             // build aplitar knots vector
             degree = degree - 1;
@@ -628,8 +619,7 @@ namespace Garretor.DXFParser
 
             //求各个point
 
-            double[] point_of_u = new double[3];
-            point_of_u = BSpline(points, degree, knots_min, u, 1);
+            double[] point_of_u = BSpline(points, degree, knots_min, u, 1);
             // The integrand for arc length is the speed |C'(u)|.
             integral_fun = Math.Sqrt(Math.Pow(point_of_u[0], 2) + Math.Pow(point_of_u[1], 2) + Math.Pow(point_of_u[2], 2));
 
@@ -702,7 +692,7 @@ namespace Garretor.DXFParser
         //绘制BSpline曲线
         internal static double[,] NURBSpline(double[,] controlPoints, int degree, double[] knots, double deta, double[] weigth)
         {
-            int n = (int)controlPoints.Length / 3;
+            int n = controlPoints.Length / 3;
             // The parameter range is split into equal parameter steps, not equal lengths. Example:
             // range [0,1] with deta 0.01 gives 100 steps and 101 points.
             int nBasisum = (int)Math.Floor((knots[degree + n - 1] - knots[degree]) / deta);
@@ -771,7 +761,7 @@ namespace Garretor.DXFParser
                 }
                 else
                 {
-                    N_k_m_1 = ((double)(variable - U[i]) / (U[i + degree] - U[i]));
+                    N_k_m_1 = ((variable - U[i]) / (U[i + degree] - U[i]));
                 }
                 double N_k1_m_1;
                 if ((U[i + degree + 1] - U[i + 1]) == 0)
@@ -780,7 +770,7 @@ namespace Garretor.DXFParser
                 }
                 else
                 {
-                    N_k1_m_1 = ((double)(U[i + degree + 1] - variable) / (U[i + degree + 1] - U[i + 1]));
+                    N_k1_m_1 = ((U[i + degree + 1] - variable) / (U[i + degree + 1] - U[i + 1]));
                 }
                 return N_k_m_1 * BasisFun(i, degree - 1, U, variable) + N_k1_m_1 * BasisFun(i + 1, degree - 1, U, variable);
             }
@@ -789,7 +779,7 @@ namespace Garretor.DXFParser
         internal static double[] BSpline_IntegralFunc_XYZ(double[,] controlPoints, int degree, double[] knots, double u)
         {
             double Q_x = 0.0, Q_y = 0.0, Q_z = 0.0;
-            int n = (int)controlPoints.Length / 3;
+            int n = controlPoints.Length / 3;
 
             //求控制点
             double[] Qx = new double[n - 1];
@@ -797,9 +787,9 @@ namespace Garretor.DXFParser
             double[] Qz = new double[n - 1];
             for (int i = 0; i < n - 1; i++)
             {
-                Qx[i] = (double)degree * (controlPoints[i + 1, 0] - controlPoints[i, 0]) / (knots[i + degree + 1] - knots[i + 1]);
-                Qy[i] = (double)degree * (controlPoints[i + 1, 1] - controlPoints[i, 1]) / (knots[i + degree + 1] - knots[i + 1]);
-                Qz[i] = (double)degree * (controlPoints[i + 1, 2] - controlPoints[i, 2]) / (knots[i + degree + 1] - knots[i + 1]);
+                Qx[i] = degree * (controlPoints[i + 1, 0] - controlPoints[i, 0]) / (knots[i + degree + 1] - knots[i + 1]);
+                Qy[i] = degree * (controlPoints[i + 1, 1] - controlPoints[i, 1]) / (knots[i + degree + 1] - knots[i + 1]);
+                Qz[i] = degree * (controlPoints[i + 1, 2] - controlPoints[i, 2]) / (knots[i + degree + 1] - knots[i + 1]);
             }
             // build aplitar knots vector
             degree = degree - 1;
@@ -933,7 +923,6 @@ namespace Garretor.DXFParser
             // The point is the weighted basis sum divided by the sum of the weights times the
             // basis values. That sum must be non-zero, so the weights in the span cannot all
             // cancel.
-            int n = (int)controlPoints.Length / 3 - 1;
             double[] NURBSpoint = new double[3];
             int span = SpanIndex(knots, u);
             double sum = 0;
@@ -962,7 +951,7 @@ namespace Garretor.DXFParser
         /// <returns></returns>
         internal static double[,] NURBSpline(double[,] controlPoints, int degree, double[] knots, double deta, double[] weigth, bool test)
         {
-            int n = (int)controlPoints.Length / 3;
+            int n = controlPoints.Length / 3;
             // The arc length is computed over the full parameter range, and each sample below is
             // placed by length through the Newton inverse. The last sample is not overwritten
             // here.
@@ -1014,7 +1003,7 @@ namespace Garretor.DXFParser
         {
             // The search starts at index 1 and returns the first index whose value is greater than
             // x.
-            int first = 1, count = (int)vector.Length, i;
+            int first = 1, count = vector.Length, i;
             while (count > 0)
             {
                 i = (int) Math.Floor((double)count / 2);
@@ -1029,7 +1018,7 @@ namespace Garretor.DXFParser
         {
             // The search starts at index 1 and returns the first index whose value is not less
             // than x.
-            int first = 1, count = (int)vector.Length, i;
+            int first = 1, count = vector.Length, i;
             while (count > 0)
             {
                 i = (int) Math.Floor((double)count / 2);
