@@ -205,14 +205,14 @@ namespace Garretor.DXFParser
         }
         private static void GetCircles(DxfDocument dxf, List<DXFEntity> entities)
         {
-            List<Circle> lines = new List<Circle>();
+            List<Circle> circles = new List<Circle>();
             if (dxf.Entities.Circles.Any())
             {
-                foreach (var line in dxf.Entities.Circles)
-                    lines.Add(line);
+                foreach (var circle in dxf.Entities.Circles)
+                    circles.Add(circle);
             }
-            lines = lines.Distinct().ToList();
-            foreach (var circle in lines)
+            circles = circles.Distinct().ToList();
+            foreach (var circle in circles)
             {
                 List<Vector3> points = new List<Vector3>();
                 // The helper is expected to replace p with at least three points. The one-slot
@@ -228,14 +228,14 @@ namespace Garretor.DXFParser
         }
         private static void GetArcs(DxfDocument dxf, List<DXFEntity> entities)
         {
-            List<Arc> lines = new List<Arc>();
+            List<Arc> arcs = new List<Arc>();
             if (dxf.Entities.Arcs.Any())
             {
-                foreach (var line in dxf.Entities.Arcs)
-                    lines.Add(line);
+                foreach (var arc in dxf.Entities.Arcs)
+                    arcs.Add(arc);
             }
-            lines = lines.Distinct().ToList();
-            foreach (var arc in lines)
+            arcs = arcs.Distinct().ToList();
+            foreach (var arc in arcs)
             {
                 List<Vector3> points = new List<Vector3>();
                 var p = new Vector3[1];
@@ -370,9 +370,9 @@ namespace Garretor.DXFParser
         //图元遍历分类函数
         private static void Classify(List<DXFEntity> dxfEntities, ref List<List<DXFEntity>> entitiesAreas, double eps = 0.0001)
         {
-            // range walks the chains made so far, and a is the index of the newest chain.
+            // range walks the chains made so far, and newest is the index of the newest chain.
             int range;
-            int a = 0;
+            int newest = 0;
             entitiesAreas = new List<List<DXFEntity>>();
             if (dxfEntities.Count == 0)
                 return;
@@ -390,7 +390,7 @@ namespace Garretor.DXFParser
                 for (int j = 0; j < dxfEntities.Count; j++)
                 {
                     range = 0;
-                    for (; range <= a; range++)
+                    for (; range <= newest; range++)
                     {
                         // Tests the tail first, then the head. With a one-entity chain both
                         // indexes point at the same entity, so any orientation is allowed.
@@ -462,7 +462,7 @@ namespace Garretor.DXFParser
                 // When nothing attaches, the next leftover entity starts a new chain.
                 if (!matched)
                 {
-                    a++;
+                    newest++;
                     dxfEntitiesTemp = new List<DXFEntity>();
                     dxfEntitiesTemp.Add(dxfEntities[0]);
                     entitiesAreas.Add(dxfEntitiesTemp);
