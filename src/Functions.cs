@@ -45,16 +45,16 @@ namespace Garretor.DXFParser
             yAxis = Cross(xAxis, VectorBuilder.DenseOfArray(circle.Normal.ToArray()));
             double r = circle.Radius;
             // These are the angles 0, 4π/3 and 2π/3, giving three points 120° apart.
-            double[] arcs = new double[3] { 0, 4 * Math.PI / 3, 2 * Math.PI / 3 };
+            double[] angles = new double[3] { 0, 4 * Math.PI / 3, 2 * Math.PI / 3 };
 
             points = new Vector3[3];
-            Vector<double> pt_array = VectorBuilder.DenseOfArray(circle.Center.ToArray()) + yAxis * r * Math.Cos(arcs[0]) + xAxis * r * Math.Sin(arcs[0]);
+            Vector<double> pt_array = VectorBuilder.DenseOfArray(circle.Center.ToArray()) + yAxis * r * Math.Cos(angles[0]) + xAxis * r * Math.Sin(angles[0]);
             points[0] = new Vector3(pt_array.ToArray());
 
-            pt_array = VectorBuilder.DenseOfArray(circle.Center.ToArray()) + yAxis * r * Math.Cos(arcs[1]) + xAxis * r * Math.Sin(arcs[1]);
+            pt_array = VectorBuilder.DenseOfArray(circle.Center.ToArray()) + yAxis * r * Math.Cos(angles[1]) + xAxis * r * Math.Sin(angles[1]);
             points[1] = new Vector3(pt_array.ToArray());
 
-            pt_array = VectorBuilder.DenseOfArray(circle.Center.ToArray()) + yAxis * r * Math.Cos(arcs[2]) + xAxis * r * Math.Sin(arcs[2]);
+            pt_array = VectorBuilder.DenseOfArray(circle.Center.ToArray()) + yAxis * r * Math.Cos(angles[2]) + xAxis * r * Math.Sin(angles[2]);
             points[2] = new Vector3(pt_array.ToArray());
             return 1;
         }
@@ -77,35 +77,35 @@ namespace Garretor.DXFParser
             }
             xAxis = xAxis.Normalize(2);
             yAxis = Cross(xAxis, VectorBuilder.DenseOfArray(arc.Normal.ToArray()));
-            double[] arcs = new double[3] { arc.StartAngle / 180 * Math.PI, 0, arc.EndAngle / 180 * Math.PI };
+            double[] angles = new double[3] { arc.StartAngle / 180 * Math.PI, 0, arc.EndAngle / 180 * Math.PI };
             // The midpoint angle is the mean of the start and end angles.
-            arcs[1] = (arcs[0] + arcs[2]) / 2;
+            angles[1] = (angles[0] + angles[2]) / 2;
 
             // When the arc wraps through 0°, the mean points to the opposite side. Adding π puts
             // it back on the arc. Example: 350° and 10° average to 180°, and +180° gives 0°.
             if (arc.StartAngle > arc.EndAngle)
-                arcs[1] += Math.PI;
+                angles[1] += Math.PI;
 
             // For a normal with negative Z, start and end are swapped so that the points keep
             // their order along the arc.
             if (arc.Normal.Z < 0)
             {
                 int itor = 0;
-                foreach (double val in arcs.Reverse<double>())
+                foreach (double val in angles.Reverse<double>())
                 {
-                    arcs[itor] = val;
+                    angles[itor] = val;
                     itor++;
                 }
             }
 
             points = new Vector3[3];
-            Vector<double> pt_array = VectorBuilder.DenseOfArray(arc.Center.ToArray()) + yAxis * arc.Radius * Math.Cos(arcs[0]) + xAxis * arc.Radius * Math.Sin(arcs[0]);
+            Vector<double> pt_array = VectorBuilder.DenseOfArray(arc.Center.ToArray()) + yAxis * arc.Radius * Math.Cos(angles[0]) + xAxis * arc.Radius * Math.Sin(angles[0]);
             points[0] = new Vector3(pt_array.ToArray());
 
-            pt_array = VectorBuilder.DenseOfArray(arc.Center.ToArray()) + yAxis * arc.Radius * Math.Cos(arcs[1]) + xAxis * arc.Radius * Math.Sin(arcs[1]);
+            pt_array = VectorBuilder.DenseOfArray(arc.Center.ToArray()) + yAxis * arc.Radius * Math.Cos(angles[1]) + xAxis * arc.Radius * Math.Sin(angles[1]);
             points[1] = new Vector3(pt_array.ToArray());
 
-            pt_array = VectorBuilder.DenseOfArray(arc.Center.ToArray()) + yAxis * arc.Radius * Math.Cos(arcs[2]) + xAxis * arc.Radius * Math.Sin(arcs[2]);
+            pt_array = VectorBuilder.DenseOfArray(arc.Center.ToArray()) + yAxis * arc.Radius * Math.Cos(angles[2]) + xAxis * arc.Radius * Math.Sin(angles[2]);
             points[2] = new Vector3(pt_array.ToArray());
             return 1;
         }
@@ -280,16 +280,16 @@ namespace Garretor.DXFParser
             double D = (end - start).Norm(2);//距离
             // This is the arc radius from the chord length D and the bulge b: r = D/4 * (1/|b| +
             // |b|). Example: D = 2 and b = 1 (a half circle) give r = 0.5 * (1 + 1) = 1.
-            double theta = D / 4 * (1 / Math.Abs(bulge) + Math.Abs(bulge));
+            double radius = D / 4 * (1 / Math.Abs(bulge) + Math.Abs(bulge));
             Vector<double> center_o = (start + end) / 2;
             // This is the distance from the chord midpoint to the arc centre. For the half circle
             // above, r = 1 and D/2 = 1, so h = 0 and the centre sits on the chord.
-            double h = theta * Math.Sqrt(1 - Math.Pow(D / 2 / theta, 2));
+            double h = radius * Math.Sqrt(1 - Math.Pow(D / 2 / radius, 2));
             // A vector of length h along the chord direction, which the rotation below turns by
             // ±90° so that it points from the chord midpoint to the centre.
             Vector<double> o_prime = h / D * 2 * (end - center_o);
             
-            Vector<double> angleRange_z = VectorBuilder.DenseOfArray(new double[3] { 0, 0, 1 });
+            Vector<double> zAxis = VectorBuilder.DenseOfArray(new double[3] { 0, 0, 1 });
             double beta = -Math.PI * 0.5;
             // The centre lies on the left or the right of the chord, depending on the sign of the
             // bulge and on whether |bulge| > 1. An arc longer than a half circle puts the centre
@@ -301,22 +301,22 @@ namespace Garretor.DXFParser
             Vector<double> center = tmp + center_o;
             //求向量center到start的长度和方向
             Vector<double> dir = (start - center).Normalize(2);
-            Vector<double> direction = Cross(angleRange_z, VectorBuilder.DenseOfArray(new double[3] { dir[0], dir[1], 0 }));
+            Vector<double> direction = Cross(zAxis, VectorBuilder.DenseOfArray(new double[3] { dir[0], dir[1], 0 }));
             // A negative bulge runs clockwise, so the sweep direction is flipped.
             if (bulge < 0) direction *= -1;
             // The included angle is 4·atan|bulge|. A bulge of 1 gives π, a half circle.
-            double AR = 4 * Math.Atan(Math.Abs(bulge));
+            double includedAngle = 4 * Math.Atan(Math.Abs(bulge));
             // The number of steps is the arc length (angle × radius) divided by the spacing, and
             // at least one. Example: angle π, radius 1 and deta 0.01 give 314 steps.
-            int n = Math.Max(1, (int)Math.Floor((AR * theta) / deta));
+            int n = Math.Max(1, (int)Math.Floor((includedAngle * radius) / deta));
 
             // The samples i = 0..n are stored, from the arc's start to its end.
             points = new double[n + 1, 2];
             for (int i = 0; i <= n; i++)
             {
-                beta = AR / n * i;
-                points[i, 0] = center[0] + dir[0] * theta * Math.Cos(beta) + direction[0] * theta * Math.Sin(beta);
-                points[i, 1] = center[1] + dir[1] * theta * Math.Cos(beta) + direction[1] * theta * Math.Sin(beta);
+                beta = includedAngle / n * i;
+                points[i, 0] = center[0] + dir[0] * radius * Math.Cos(beta) + direction[0] * radius * Math.Sin(beta);
+                points[i, 1] = center[1] + dir[1] * radius * Math.Cos(beta) + direction[1] * radius * Math.Sin(beta);
             }
             return points;
 
@@ -337,12 +337,12 @@ namespace Garretor.DXFParser
             Vector2 start = new Vector2(Start.Position.X, Start.Position.Y);
             Vector2 end = new Vector2(End.Position.X, End.Position.Y);
             double D = (end - start).Modulus();//距离
-            double theta = D / 4 * (1 / Math.Abs(Start.Bulge) + Math.Abs(Start.Bulge));
+            double radius = D / 4 * (1 / Math.Abs(Start.Bulge) + Math.Abs(Start.Bulge));
             Vector2 center_o = (start + end) / 2;
-            double h = theta * Math.Sqrt(1 - Math.Pow(D / 2 / theta, 2));
+            double h = radius * Math.Sqrt(1 - Math.Pow(D / 2 / radius, 2));
             Vector2 o_prime = h / D * 2 * (end - center_o);
 
-            Vector<double> angleRange_z = VectorBuilder.DenseOfArray(new double[3] { 0, 0, 1 });
+            Vector<double> zAxis = VectorBuilder.DenseOfArray(new double[3] { 0, 0, 1 });
             double beta = -Math.PI * 0.5;
             if (Start.Bulge > 1 || (Start.Bulge > -1 && Start.Bulge < 0)) beta = Math.PI * 0.5;
             Vector2 tmp = new Vector2();
@@ -351,18 +351,18 @@ namespace Garretor.DXFParser
             Vector2 center = tmp + center_o;
             //求向量center到start的长度和方向
             Vector2 dir = (start - center) / (start - center).Modulus();
-            Vector3 direction = new Vector3(Cross(angleRange_z, VectorBuilder.DenseOfArray(new double[3] { dir[0], dir[1], 0 })).ToArray());
+            Vector3 direction = new Vector3(Cross(zAxis, VectorBuilder.DenseOfArray(new double[3] { dir[0], dir[1], 0 })).ToArray());
             if (Start.Bulge < 0) direction *= -1;
-            double AR = 4 * Math.Atan(Math.Abs(Start.Bulge));
+            double includedAngle = 4 * Math.Atan(Math.Abs(Start.Bulge));
             Vector3 pt = new Vector3();
             // The three angles are the arc's start, half sweep and full sweep, so the middle point
             // lies halfway along the arc.
-            double[] region = new double[3] { 0, AR / 2, AR };
+            double[] region = new double[3] { 0, includedAngle / 2, includedAngle };
             for (int i = 0; i < 3; i++)
             {
 
-                pt.X = center[0] + dir[0] * theta * Math.Cos(region[i]) + direction[0] * theta * Math.Sin(region[i]);
-                pt.Y = center[1] + dir[1] * theta * Math.Cos(region[i]) + direction[1] * theta * Math.Sin(region[i]);
+                pt.X = center[0] + dir[0] * radius * Math.Cos(region[i]) + direction[0] * radius * Math.Sin(region[i]);
+                pt.Y = center[1] + dir[1] * radius * Math.Cos(region[i]) + direction[1] * radius * Math.Sin(region[i]);
                 pt.Z = 0;
                 points.Add(pt);
             }
@@ -573,19 +573,19 @@ namespace Garretor.DXFParser
         {
             // This overload evaluates a single point at parameter u. The single argument only
             // selects it over the sampling overload.
-            double[] basisFunction_max = new double[3];
+            double[] point = new double[3];
 
             int span = SpanIndex(knots, u);
             for (int j = span - degree; j <= span; ++j)
             {
                 double basic = BasisFun(j, degree, knots, u);
-                basisFunction_max[0] += controlPoints[j, 0] * basic;
-                basisFunction_max[1] += controlPoints[j, 1] * basic;
-                basisFunction_max[2] += controlPoints[j, 2] * basic;
+                point[0] += controlPoints[j, 0] * basic;
+                point[1] += controlPoints[j, 1] * basic;
+                point[2] += controlPoints[j, 2] * basic;
             }
 
 
-            return basisFunction_max;
+            return point;
         }
         internal static double BSpline_IntegralFunc(double[,] controlPoints, int degree, double[] knots, double u)
         {
@@ -839,22 +839,22 @@ namespace Garretor.DXFParser
             }
             // The two calls take the derivative of the weighted points and of the weights
             // respectively.
-            double[] w_tilda_de_Kai = BSpline_IntegralFunc_XYZ(Pw, degree, knots, u);
-            double[] wPw_tilda_de_Kai = BSpline_IntegralFunc_XYZ(w, degree, knots, u);
-            double w_deta_Kai = 0;
+            double[] weightedDerivative = BSpline_IntegralFunc_XYZ(Pw, degree, knots, u);
+            double[] weightDerivative = BSpline_IntegralFunc_XYZ(w, degree, knots, u);
+            double weightSum = 0;
 
             int span = SpanIndex(knots, u);
             for (int i = span - degree; i <= span; ++i)
             {
-                w_deta_Kai += BasisFun(i, degree, knots, u) * weigth[i];
+                weightSum += BasisFun(i, degree, knots, u) * weigth[i];
             }
 
             double[] q = NURBSpline(controlPoints, degree, knots, weigth, u);
             // This is the quotient rule for a rational curve, C' = (A' − w'·C) / w. A is the
             // weighted curve, w is the weight function, and C is the point at u.
-            double Qx = (w_tilda_de_Kai[0] - wPw_tilda_de_Kai[0] * q[0]) / w_deta_Kai;
-            double Qy = (w_tilda_de_Kai[1] - wPw_tilda_de_Kai[1] * q[1]) / w_deta_Kai;
-            double Qz = (w_tilda_de_Kai[2] - wPw_tilda_de_Kai[2] * q[2]) / w_deta_Kai;
+            double Qx = (weightedDerivative[0] - weightDerivative[0] * q[0]) / weightSum;
+            double Qy = (weightedDerivative[1] - weightDerivative[1] * q[1]) / weightSum;
+            double Qz = (weightedDerivative[2] - weightDerivative[2] * q[2]) / weightSum;
             double Qw = Math.Sqrt(Math.Pow(Qx, 2) + Math.Pow(Qy, 2) + Math.Pow(Qz, 2));
 
             return Qw;
